@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 
 namespace MeldaNo.UI
@@ -33,7 +32,7 @@ namespace MeldaNo.UI
 
         public void Save(string filePath)
         {
-            File.WriteAllLines(filePath, _listBox.Items.Cast<object>().Select(item => item.ToString()), Encoding.UTF8);
+            File.WriteAllLines(filePath, _listBox.Items.Cast<object>().Select(item => item.ToString()));
         }
     }
 }
