@@ -25,8 +25,8 @@ namespace MeldaNo.UI
         public bool InvokeRequired => _listBox.InvokeRequired;
         public void Invoke(Action action) => _listBox.Invoke(action);
 
-        public void AddItem(object item) => _listBox.Items.Add(item);
-        public int ItemCount => _listBox.Items.Count;
+        public void AddItem(object item) => Add(item);
+        public int ItemCount => Count;
         public void RemoveAt(int index) => _listBox.Items.RemoveAt(index);
         public void SetTopIndex(int index) => _listBox.TopIndex = index;
 
