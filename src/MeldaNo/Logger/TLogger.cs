@@ -39,7 +39,7 @@ namespace MeldaNo.Logger
 
 
         // ============================================================
-        // Strong Log Suppression (Production Final)
+        // Strong Log Suppression
         // - يمنع أي [CANDLES] مهما كان الـ message
         // - يمنع ما هو ضجيج حقيقي (cache misses إلخ)
         // ============================================================
